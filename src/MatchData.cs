@@ -123,7 +123,7 @@ namespace UCHMatchStats
 
         private static string AnimalName(Character.Animals animal)
         {
-            if (animal == Character.Animals.None)
+            if (animal == Character.Animals.NONE)
             {
                 return null;
             }
