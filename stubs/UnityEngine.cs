@@ -131,7 +131,7 @@ namespace UnityEngine
         public static int height => 1080;
     }
 
-    public enum KeyCode { None, F1, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12 }
+    public enum KeyCode { F1, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12 }
 
     public static class Input
     {
