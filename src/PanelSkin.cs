@@ -124,12 +124,12 @@ namespace UCHMatchStats
             Texture2D tex = Texture;
             float sc = box.width / tex.width;
             float bd = Mathf.Min(Border * sc, box.width / 2f, box.height / 2f);
-            float diff = Mathf.Clamp(Border / tex.width, 0f, 0.5f);   // how much of the source width the border takes
-            float dih = Mathf.Clamp(Border / tex.height, 0f, 0.5f);   // ... and of its height
+            float borderU = Mathf.Clamp(Border / tex.width, 0f, 0.5f);   // how much of the source width the border takes
+            float borderV = Mathf.Clamp(Border / tex.height, 0f, 0.5f);   // ... and of its height
             float[] dx = { Mathf.Round(box.x), Mathf.Round(box.x + bd), Mathf.Round(box.xMax - bd), Mathf.Round(box.xMax) };
             float[] dy = { Mathf.Round(box.y), Mathf.Round(box.y + bd), Mathf.Round(box.yMax - bd), Mathf.Round(box.yMax) };
-            float[] sx = { 0f, diff, 1f - diff, 1f };
-            float[] sy = { 1f, 1f - dih, dih, 0f };   // texture v runs from the bottom up
+            float[] sx = { 0f, borderU, 1f - borderU, 1f };
+            float[] sy = { 1f, 1f - borderV, borderV, 0f };   // texture v runs from the bottom up
             for (int r = 0; r < 3; r++)
             {
                 for (int c = 0; c < 3; c++)

@@ -127,9 +127,9 @@ namespace UCHMatchStats
             if (players.Count >= 2)
             {
                 var killer = players.OrderByDescending(p => p.Kills).First();
-                bool clearLead = players.Any(p => p != killer &&
+                bool oneVictim = players.Any(p => p != killer &&
                     p.KilledBy.TryGetValue(killer.Number, out int kb) && kb == killer.Kills);
-                if (killer.Kills >= 2 && !clearLead)
+                if (killer.Kills >= 2 && !oneVictim)
                 {
                     string k = MatchData.NameOf(killer.Number);
                     pool.Add(new Line { Weight = 55 + killer.Kills * 5, Text = Pick(rng,
